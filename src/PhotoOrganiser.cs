@@ -80,7 +80,7 @@ namespace PhotoOrg
                 h = Convert.ToInt32(match.Groups["hour"].Value);
                 min = Convert.ToInt32(match.Groups["minute"].Value);
                 sec = Convert.ToInt32(match.Groups["second"].Value);
-                Console.Write("{0}/{1}/{2} {3}:{4}:{5}", d, m, y, h, min, sec);
+                Console.WriteLine("{0}/{1}/{2} {3}:{4}:{5}", d, m, y, h, min, sec);
                 dt = new DateTime(y, m, d, h, min, sec);
             } else {
                 Console.WriteLine("Couldn't get metadata");
@@ -95,13 +95,14 @@ namespace PhotoOrg
             string[] md = new string[6];
             for (int i = 0; i < 6; i++) {
                 // Pads each part to two digits, so 7 becomes "07" and 2023 stays "2023"; the year
-                // is never padded because it is always at least 1.
+                // is then padded to four digits below, so year 1 becomes "0001".
                 if (mdarray[i] < 10) {
                     md[i] = "0" + mdarray[i].ToString();
                 } else {
                     md[i] = mdarray[i].ToString();
                 }
             }
+            md[0] = mdate.Year.ToString("0000");
 
             string path_destination = dest.FullName;
             path_destination += "\\" + md[0]; // YYYY

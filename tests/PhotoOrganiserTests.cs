@@ -60,6 +60,13 @@ namespace PhotoOrg
         }
 
         [Fact]
+        public void UndatedPhotoIsFiledUnderYearOne() {
+            AddPhoto("undated.jpg", "u.jpg");
+            new PhotoOrganiser().Organise(source, dest, false);
+            Assert.Equal(new[] { "0001/01/01/000000.jpg" }, Filed());
+        }
+
+        [Fact]
         public void MissingSourceOrDestinationThrows() {
             string missing = Path.Combine(source, "missing");
             Assert.Throws<DirectoryNotFoundException>(() => new PhotoOrganiser().Organise(missing, dest, false));
