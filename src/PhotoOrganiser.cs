@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Media.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -58,6 +59,7 @@ namespace PhotoOrg
             BitmapSource img = BitmapFrame.Create(stream);
             BitmapMetadata md = (BitmapMetadata)img.Metadata;
             string date = md != null ? md.DateTaken : null;
+            stream.Close();
             Int32 d;
             Int32 m;
             Int32 y;
@@ -68,8 +70,13 @@ namespace PhotoOrg
             // are filed under 0001/01/01 rather than skipped.
             DateTime dt = new DateTime();
 
-            // DateTaken is matched as dd/MM/yyyy HH:mm:ss; a string in any other layout fails the
-            // match and the photo falls back to the default date.
+            // DateTaken is written in the current culture's layout: it is read back in that culture
+            // and matched as dd/MM/yyyy HH:mm:ss; a string that is no date fails the match and the
+            // photo falls back to the default date.
+            DateTime taken;
+            if (DateTime.TryParse(date, out taken)) {
+                date = taken.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            }
             string pattern = "(?<day>\\d\\d)/(?<month>\\d\\d)/(?<year>\\d\\d\\d\\d) (?<hour>\\d\\d):(?<minute>\\d\\d):(?<second>\\d\\d)";
             Regex r = new Regex(pattern);
             Match match = r.Match(date ?? "");

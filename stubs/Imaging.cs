@@ -1,6 +1,5 @@
 // Stand-in for WPF's System.Windows.Media.Imaging (PresentationCore), which Mono lacks: only the
 // members src/PhotoOrganiser.cs uses. The EXIF date taken is read with MetadataExtractor.
-using System.Globalization;
 using System.IO;
 using MetadataExtractor;
 using MetadataExtractor.Formats.Exif;
@@ -9,7 +8,8 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapMetadata
     {
-        // The photo's DateTimeOriginal as dd/MM/yyyy HH:mm:ss, or null where it has none.
+        // The photo's DateTimeOriginal in the current culture's layout, as WPF writes it, or null where
+        // it has none.
         public string DateTaken { get; set; }
     }
 
@@ -27,7 +27,7 @@ namespace System.Windows.Media.Imaging
             foreach (MetadataExtractor.Directory dir in ImageMetadataReader.ReadMetadata(stream)) {
                 DateTime taken;
                 if (dir is ExifSubIfdDirectory && dir.TryGetDateTime(ExifDirectoryBase.TagDateTimeOriginal, out taken)) {
-                    frame.Metadata.DateTaken = taken.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                    frame.Metadata.DateTaken = taken.ToString();
                     break;
                 }
             }

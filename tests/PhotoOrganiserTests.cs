@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace PhotoOrg
@@ -54,9 +56,17 @@ namespace PhotoOrg
         }
 
         [Fact]
-        public void GetDateReadsDateTaken() {
-            DateTime taken = new PhotoOrganiser().GetDate(new FileInfo(Path.Combine(Data, "dated.jpg")));
-            Assert.Equal(new DateTime(2023, 7, 13, 12, 34, 56), taken);
+        public void GetDateReadsDateTakenInMonthFirstCultureAndClosesPhoto() {
+            string photo = Path.Combine(Data, "dated.jpg");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try {
+                DateTime taken = new PhotoOrganiser().GetDate(new FileInfo(photo));
+                new FileStream(photo, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+                Assert.Equal(new DateTime(2023, 7, 13, 12, 34, 56), taken);
+            } finally {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
