@@ -33,7 +33,7 @@ namespace PhotoOrg
                 FileInfo f = files[i];
                 // Only .jpg and .jpeg, in any letter case, are handled; every other file is
                 // ignored.
-                switch (f.Extension.ToString().ToLower()) {
+                switch (f.Extension.ToLower()) {
                     case ".jpg":
                     case ".jpeg":
                         SortFile(f, dest);
@@ -46,10 +46,9 @@ namespace PhotoOrg
             if (recursive) {
                 DirectoryInfo[] subs = d.GetDirectories();
                 for (int j = 0; j < subs.Length; j++) {
-                    DirectoryInfo nextDir = subs[j];
                     // Every subfolder writes into the same destination root, so photos from all
                     // levels end up in one year/month/day tree.
-                    Organise(nextDir, dest, recursive);
+                    Organise(subs[j], dest, recursive);
                 }
             }
         }
