@@ -98,8 +98,8 @@ namespace PhotoOrg
         public void SortFile(FileInfo f, DirectoryInfo dest) {
             DateTime mdate = GetDate(f);
             Int32[] mdarray = { mdate.Year, mdate.Month, mdate.Day, mdate.Hour, mdate.Minute, mdate.Second };
-            string[] md = new string[6];
-            for (int i = 0; i < 6; i++) {
+            string[] md = new string[mdarray.Length];
+            for (int i = 0; i < mdarray.Length; i++) {
                 // Pads each part to two digits, so 7 becomes "07" and 2023 stays "2023"; the year
                 // is then padded to four digits below, so year 1 becomes "0001".
                 if (mdarray[i] < 10) {
